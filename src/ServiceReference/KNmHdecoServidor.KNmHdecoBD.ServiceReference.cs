@@ -22,6 +22,7 @@ namespace KNmHdecoBD.ServiceReference {
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmHdecoWCF/AS_DataRequest", ReplyAction="http://kactus/IKNmHdecoWCF/AS_DataRequestResponse")]
         object AS_DataRequest(string ProviderName, object[] Data);
         
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmHdecoWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmHdecoWCF/AS_GetProviderNamesResponse")]
         object AS_GetProviderNames();
         
