@@ -4,7 +4,8 @@ using KNmHdecoBD;
 
 KNmHdeco componente = new KNmHdeco();
 componente.Set_Appserver(args[0], args[1]);
-if (componente.ProgramLogin(new object[] { args[2], args[3] }, out object datos, out string error) == 1) {
+// A transport failure also returns 0, with its text in error, which the caller has to check.
+if (componente.ProgramLogin(new object[] { args[2], args[3] }, out object datos, out string error) == 1 || !string.IsNullOrEmpty(error)) {
     Console.WriteLine(error);
     return 1;
 }
