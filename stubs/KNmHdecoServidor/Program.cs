@@ -54,12 +54,17 @@ namespace KNmHdecoServidor {
             return "\"" + nombre.Replace("\"", "\"\"") + "\"";
         }
 
-        private static object[] Columnas(string tabla) {
-            object[] filas = Filas("select name from pragma_table_info(@p1)", new object[] { tabla });
+        /// <summary>The first column of each row of sql.</summary>
+        private static object[] PrimeraColumna(string sql, object[] valores) {
+            object[] filas = Filas(sql, valores);
             for (int i = 0; i < filas.Length; i++) {
                 filas[i] = ((object[]) filas[i])[0];
             }
             return filas;
+        }
+
+        private static object[] Columnas(string tabla) {
+            return PrimeraColumna("select name from pragma_table_info(@p1)", new object[] { tabla });
         }
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError) {
@@ -101,8 +106,8 @@ namespace KNmHdecoServidor {
             Sesion();
             pDataOUT = new object[pArrPrograma.Length];
             for (int i = 0; i < pArrPrograma.Length; i++) {
-                object[] filas = Filas("select RUTA from PROGRAMAS where COD_PROG = @p1", new object[] { pArrPrograma[i] }, 1);
-                pDataOUT[i] = filas.Length > 0 ? ((object[]) filas[0])[0] : "";
+                object[] rutas = PrimeraColumna("select RUTA from PROGRAMAS where COD_PROG = @p1", new object[] { pArrPrograma[i] });
+                pDataOUT[i] = rutas.Length > 0 ? rutas[0] : "";
             }
         }
 
@@ -128,11 +133,7 @@ namespace KNmHdecoServidor {
 
         public object AS_GetProviderNames() {
             Sesion();
-            object[] filas = Filas("select name from sqlite_master where type = 'table'", null);
-            for (int i = 0; i < filas.Length; i++) {
-                filas[i] = ((object[]) filas[i])[0];
-            }
-            return filas;
+            return PrimeraColumna("select name from sqlite_master where type = 'table'", null);
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData) {
