@@ -219,11 +219,18 @@ namespace KNmHdecoBD {
 
         /// <summary>
         /// Saves the endpoint values so InicializaServer can rebuild the channel later. Calling
-        /// this again replaces the channel without closing the old one.
+        /// this again closes the old channel first, or aborts it when it is broken and cannot close.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB) {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) {
+                try {
+                    ((IClientChannel) com).Close();
+                } catch (Exception) {
+                    ((IClientChannel) com).Abort();
+                }
+            }
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmHdecoWCF>(valueA, valueB).Channel;
         }
 

@@ -1,4 +1,7 @@
 using System;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using Xunit;
 
@@ -36,8 +39,18 @@ namespace KNmHdecoBD.Tests {
         }
 
         [Fact]
-        public void Sin_Set_Appserver_una_llamada_es_error_COM() {
+        public void Sin_Set_Appserver_una_llamada_es_error_COM_y_repetirlo_suelta_el_canal_anterior() {
             Assert.Throws<COMException>(() => new KNmHdeco().ProgramLogin(new object[] { "usuario", "clave" }, out _, out _));
+            IPEndPoint[] Conexiones() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                .Where(c => c.State == TcpState.Established && c.RemoteEndPoint.Port.ToString() == servidor.Puerto)
+                .Select(c => c.LocalEndPoint).ToArray();
+            IPEndPoint[] antes = Conexiones();
+            KNmHdeco componente = Conectado();
+            IPEndPoint anterior = Assert.Single(Conexiones().Except(antes));
+            componente.Set_Appserver("localhost", servidor.Puerto);
+            Assert.Equal(0, componente.ProgramLogin(new object[] { "usuario", "clave" }, out _, out _));
+            Assert.DoesNotContain(anterior, Conexiones());
+            componente.Dispose();
         }
 
         [Fact]
