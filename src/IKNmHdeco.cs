@@ -9,7 +9,7 @@ namespace KNmHdecoBD {
         /// Must be called before any other member, because it creates the service channel that
         /// every call uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         /// <summary>
         /// Call once after Set_Appserver. Its input is kept for the automatic login when a session
         /// expires.

@@ -24,8 +24,8 @@ namespace KNmHdecoBD {
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public KNmHdeco() {
         }
@@ -37,7 +37,7 @@ namespace KNmHdecoBD {
         private void InicializaServer() {
             // Rebuilds the channel from the endpoint values saved by the last Set_Appserver call,
             // because a channel that threw a CommunicationException cannot be reused.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A return value of 1 is treated as a failed login and raised with the error text the
             // service returned; 0, which ProgramLogin also returns on a communication error or
             // timeout, lets the caller retry the operation.
@@ -221,9 +221,9 @@ namespace KNmHdecoBD {
         /// Saves the endpoint values so InicializaServer can rebuild the channel later. Calling
         /// this again closes the old channel first, or aborts it when it is broken and cannot close.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB) {
-            g_valueA = valueA;
-            g_valueB = valueB;
+        public void Set_Appserver(string host, string port) {
+            g_host = host;
+            g_port = port;
             if (com != null) {
                 try {
                     ((IClientChannel) com).Close();
@@ -231,7 +231,7 @@ namespace KNmHdecoBD {
                     ((IClientChannel) com).Abort();
                 }
             }
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmHdecoWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmHdecoWCF>(host, port).Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError) {
