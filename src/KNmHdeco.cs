@@ -334,8 +334,7 @@ namespace KNmHdecoBD {
         public int GenerarRMT(object pDataIN) {
             try {
                 object[] dataIN = (object[]) (pDataIN);
-                int result = com.GenerarRMT(dataIN);
-                return result;
+                return com.GenerarRMT(dataIN);
             } catch (FaultException e) {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             } catch (CommunicationException e) {
@@ -408,7 +407,7 @@ namespace KNmHdecoBD {
                 if (((IClientChannel) com).State == CommunicationState.Faulted) {
                     ((IClientChannel) com).Abort();
                 } else {
-                    ((ICommunicationObject) ((IClientChannel) com)).Close();
+                    ((IClientChannel) com).Close();
 
                 }
             }
